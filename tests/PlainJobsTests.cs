@@ -7,6 +7,8 @@ using System.Xml;
 using _m;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class PlainJobsTests
 {
     [Fact]
