@@ -58,7 +58,7 @@ namespace _m
             X509Certificate2 _cert = null;
             try
             {
-                if (HttpContext.Current.Request.ClientCertificate != null)
+                if (HttpContext.Current.Request.ClientCertificate != null && HttpContext.Current.Request.ClientCertificate.Certificate.Length > 0)
                 {
                     _cert = new X509Certificate2(HttpContext.Current.Request.ClientCertificate.Certificate);
                 }
