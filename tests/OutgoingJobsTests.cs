@@ -22,10 +22,9 @@ public class OutgoingJobsTests
         Assert.Equal("+449876543210", _SmsAPI.ValidIndianprifix("+449876543210"));
         Assert.Equal("12345", _SmsAPI.ValidIndianprifix("12345"));
 
-        Process gateway = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SmsGateway.exe") + "\" --port 18025 --id acct --pwd secret") { UseShellExecute = false });
+        Process gateway = SqlServerFixture.Start("SmsGateway.exe", "--port 18025 --id acct --pwd secret", 18025);
         try
         {
-            Thread.Sleep(2000);
             Assert.Equal("sucess:Message sent to 919876543210", Settings.With("bsid", "acct").Sms(18025, "9876543210"));
             Assert.Equal("sucess:Message sent to 919876543210", Settings.With("bsid", "acct").Sms(18025, "+919876543210"));
             Assert.Equal("sucess:Refused: invalid ID or password", Settings.With("bsa", "wrong").Sms(18025, "9876543210"));
