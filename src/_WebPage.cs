@@ -26,9 +26,9 @@ namespace _m
             string _Result;
             try
             {
-                // The handler is added with += on every call, so the global callback list grows
-                // each time GetData runs. It affects all requests in the process.
-                ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(customXertificateValidation);
+                // The handler is set (not added) on every call, so the global callback list holds
+                // one handler. It affects all requests in the process.
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customXertificateValidation);
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
                 webRequest.AllowWriteStreamBuffering = true;
                 webRequest.Timeout = 25000;
@@ -688,9 +688,7 @@ namespace _m
             HttpContext.Current.Response.AppendHeader("Content-Encoding", "gzip");
             DateTime expiryDate = DateTime.Now.AddYears(1);
             HttpContext.Current.Response.Cache.SetExpires(expiryDate);
-            // The max-age is built from a FILETIME tick count, not from the one-year span, so it
-            // is far larger than a year.
-            HttpContext.Current.Response.Cache.SetMaxAge(new TimeSpan(expiryDate.ToFileTime()));
+            HttpContext.Current.Response.Cache.SetMaxAge(expiryDate - DateTime.Now);
             HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.Public);
             // LastUpdatedOn must parse as a date, or this throws after the gzip body has already
             // been written.
@@ -765,7 +763,7 @@ namespace _m
             HttpContext.Current.Response.AppendHeader("Content-Encoding", "gzip");
             DateTime expiryDate = DateTime.Now.AddYears(1);
             HttpContext.Current.Response.Cache.SetExpires(expiryDate);
-            HttpContext.Current.Response.Cache.SetMaxAge(new TimeSpan(expiryDate.ToFileTime()));
+            HttpContext.Current.Response.Cache.SetMaxAge(expiryDate - DateTime.Now);
             HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.Public);
             HttpContext.Current.Response.Cache.SetLastModified(DateTime.Parse(AppSettings._Config.LastUpdatedOn));
         }
@@ -826,7 +824,7 @@ namespace _m
             HttpContext.Current.Response.AppendHeader("Content-Encoding", "gzip");
             DateTime expiryDate = DateTime.Now.AddYears(1);
             HttpContext.Current.Response.Cache.SetExpires(expiryDate);
-            HttpContext.Current.Response.Cache.SetMaxAge(new TimeSpan(expiryDate.ToFileTime()));
+            HttpContext.Current.Response.Cache.SetMaxAge(expiryDate - DateTime.Now);
             HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.Public);
             HttpContext.Current.Response.Cache.SetLastModified(DateTime.Parse(AppSettings._Config.LastUpdatedOn));
         }
@@ -884,7 +882,7 @@ namespace _m
             HttpContext.Current.Response.AppendHeader("Content-Encoding", "gzip");
             DateTime expiryDate = DateTime.Now.AddYears(1);
             HttpContext.Current.Response.Cache.SetExpires(expiryDate);
-            HttpContext.Current.Response.Cache.SetMaxAge(new TimeSpan(expiryDate.ToFileTime()));
+            HttpContext.Current.Response.Cache.SetMaxAge(expiryDate - DateTime.Now);
             HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.Public);
             HttpContext.Current.Response.Cache.SetLastModified(DateTime.Parse(AppSettings._Config.LastUpdatedOn));
         }

@@ -62,6 +62,7 @@ public class OutgoingJobsTests
         {
             Assert.Equal("page /a", _WebPage.GetData("http://127.0.0.1:18080/a"));
             Assert.StartsWith("error:", _WebPage.GetData("http://127.0.0.1:1/a"));
+            Assert.Single(ServicePointManager.ServerCertificateValidationCallback.GetInvocationList());
             Assert.Equal(new Size(7, 5), _WebPage.DownloadImageFromUrl("http://127.0.0.1:18080/img.png").Size);
             Assert.Null(_WebPage.DownloadImageFromUrl("http://127.0.0.1:18080/text"));
         }

@@ -147,6 +147,7 @@ public class WebJobsTests
         Assert.Contains("Content-Type: " + type, r.Headers);
         Assert.Contains("Content-Encoding: gzip", r.Headers);
         Assert.Contains("Last-Modified: Tue, 01 Dec 2026 10:00:00 GMT", r.Headers);
+        Assert.InRange(long.Parse(Regex.Match(r.Headers, "max-age=(\\d+)").Groups[1].Value), 364 * 86400L, 366 * 86400L);
     }
 
     [Fact]
