@@ -227,8 +227,9 @@ namespace _m
                 SqlBulkCopy objbulkcopy = new SqlBulkCopy(_Security.Decrypt(AppSettings._Config.Constr1), SqlBulkCopyOptions.KeepIdentity);
                 return objbulkcopy;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _Track.NotifyAdmin("SQL server Unknown error. " + ex.Message);
                 return null;
             }
         }
@@ -239,8 +240,9 @@ namespace _m
                 SqlBulkCopy objbulkcopy = new SqlBulkCopy(_Security.Decrypt(key));
                 return objbulkcopy;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _Track.NotifyAdmin("SQL server Unknown error. " + ex.Message);
                 return null;
             }
         }

@@ -12,7 +12,7 @@ namespace _m
     {
         public static string CDDATA(string value)
         {
-            return string.Format("<![CDATA[{0}]]>", value);
+            return string.Format("<![CDATA[{0}]]>", (value ?? "").Replace("]]>", "]]]]><![CDATA[>"));
         }
         public static bool IsValidXml(string xmldata)
         {
@@ -46,7 +46,7 @@ namespace _m
                     XmlNode c = nodes.ChildNodes[0];
                     if (c is XmlCDataSection)
                     {
-                        strVal = (c as XmlCDataSection).Value;
+                        strVal = nodes.InnerText;
                     }
                     else
                     {
@@ -75,7 +75,7 @@ namespace _m
                     XmlNode c = nodes.ChildNodes[0];
                     if (c is XmlCDataSection)
                     {
-                        strVal = (c as XmlCDataSection).Value;
+                        strVal = nodes.InnerText;
                     }
                     else
                     {
@@ -105,7 +105,7 @@ namespace _m
                     XmlNode c = nodes.ChildNodes[0];
                     if (c is XmlCDataSection)
                     {
-                        strVal = (c as XmlCDataSection).Value;
+                        strVal = nodes.InnerText;
                     }
                     else
                     {
@@ -170,7 +170,7 @@ namespace _m
                     {
                         if (row[c] != null)
                         {
-                            strxml.Append("<" + c.ColumnName + "><![CDATA[" + row[c].ToString() + "]]></" + c.ColumnName + ">");
+                            strxml.Append("<" + XmlConvert.EncodeLocalName(c.ColumnName) + "><![CDATA[" + row[c].ToString().Replace("]]>", "]]]]><![CDATA[>") + "]]></" + XmlConvert.EncodeLocalName(c.ColumnName) + ">");
                         }
                     }
                     strxml.Append("</item>");
@@ -230,7 +230,7 @@ namespace _m
                 {
                     _Track.LogS("Error : Empty Command", log);
                     _Track.DisplayLog("/XML/", log);
-                    log.Append("<error>invalid command</error>");
+                    strxml.Append("<error>invalid command</error>");
                 }
                 else
                 {
@@ -419,14 +419,10 @@ namespace _m
 
                         using (StreamReader streamReader = new StreamReader(cachefilename))
                         {
-                            string str;
-                            while ((str = streamReader.ReadLine()) != null)
-                            {
-                                response = response + str;
-                            }
+                            response = streamReader.ReadToEnd();
                         }
                         var people = new FileInfo(cachefilename);
-                        response = response.Replace("</items>", "<pageupdatedate>" + people.LastWriteTime.ToString("R") + "</pageupdatedate></items>");
+                        response = response.Replace("</items>", "<pageupdatedate>" + people.LastWriteTimeUtc.ToString("R") + "</pageupdatedate></items>");
 
                         _Track.LogS(response, log);
                         _Track.LogS("=====================================================", log);
@@ -447,7 +443,7 @@ namespace _m
                         {
                             writer.Write(response);
                         }
-                        response = response.Replace("</items>", "<pageupdatedate>" + DateTime.Now.ToString("R") + "</pageupdatedate></items>");
+                        response = response.Replace("</items>", "<pageupdatedate>" + DateTime.UtcNow.ToString("R") + "</pageupdatedate></items>");
                         _Track.LogS(string.Format("'{0}' file Created", cachefilename), log);
                     }
                     strxml.Append(response);
@@ -497,7 +493,7 @@ namespace _m
             {
                 _Track.LogS("Error : Empty Command", log);
                 _Track.DisplayLog("/XML/", log);
-                log.Append("<error>invalid command</error>");
+                strxml.Append("<error>invalid command</error>");
             }
             else
             {

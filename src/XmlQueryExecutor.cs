@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Data.SqlClient;
 using System.Data;
+using System.Xml;
 
 namespace _m
 {
@@ -34,7 +35,7 @@ namespace _m
                         {
                             if (row[c] != null)
                             {
-                                strxml.Append("<" + c.ColumnName + "><![CDATA[" + row[c].ToString().Replace("\n","&#xA;") + "]]></" + c.ColumnName + ">");
+                                strxml.Append("<" + XmlConvert.EncodeLocalName(c.ColumnName) + "><![CDATA[" + row[c].ToString().Replace("]]>", "]]]]><![CDATA[>") + "]]></" + XmlConvert.EncodeLocalName(c.ColumnName) + ">");
                             }
                         }
                         strxml.Append("</item>");

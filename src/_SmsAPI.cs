@@ -41,9 +41,12 @@ namespace _m
                 }
 
 
-                string outresult = new StreamReader(WebRequest.Create(new Uri(url)).GetResponse().GetResponseStream()).ReadToEnd();
+                using (StreamReader reader = new StreamReader(WebRequest.Create(new Uri(url)).GetResponse().GetResponseStream()))
+                {
+                    string outresult = reader.ReadToEnd();
 
-                resp = "sucess:" + outresult;
+                    resp = "sucess:" + outresult;
+                }
             }
             catch (Exception exx)
             {

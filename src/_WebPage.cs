@@ -32,10 +32,12 @@ namespace _m
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
                 webRequest.AllowWriteStreamBuffering = true;
                 webRequest.Timeout = 25000;
-                WebResponse response = webRequest.GetResponse();
-                string result = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                response.Close();
-                _Result = result;
+                using (WebResponse response = webRequest.GetResponse())
+                {
+                    string result = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                    response.Close();
+                    _Result = result;
+                }
             }
             catch (Exception ex)
             {
@@ -79,10 +81,15 @@ namespace _m
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(imageUrl);
                 webRequest.AllowWriteStreamBuffering = true;
                 webRequest.Timeout = 30000;
-                WebResponse webResponse = webRequest.GetResponse();
-                Stream stream = webResponse.GetResponseStream();
-                image = System.Drawing.Image.FromStream(stream);
-                webResponse.Close();
+                using (WebResponse webResponse = webRequest.GetResponse())
+                {
+                    // The image reads its stream for as long as it lives, so it gets a copy in
+                    // memory that stays open; the response itself is closed.
+                    MemoryStream stream = new MemoryStream();
+                    webResponse.GetResponseStream().CopyTo(stream);
+                    image = System.Drawing.Image.FromStream(stream);
+                    webResponse.Close();
+                }
             }
             catch (Exception)
             {
@@ -296,10 +303,9 @@ namespace _m
 
         public static string MakeSeoUrl(string url)
         {
-            // Spaces become a placeholder that survives the regex strip, then turn into hyphens,
-            // so "Red Shoes!" gives "red-shoes". Input that already holds "000000" also gets
-            // hyphens there.
-            return new Regex("[^a-zA-Z0-9]+", RegexOptions.Compiled).Replace(url.Replace(" ", "000000"), string.Empty).Replace("000000", "-").Replace("--", "-").Replace("---", "-").ToLower();
+            // Everything but letters, digits and spaces is stripped, then each run of spaces
+            // becomes one hyphen, so "Red Shoes!" gives "red-shoes".
+            return Regex.Replace(new Regex("[^a-zA-Z0-9 ]+", RegexOptions.Compiled).Replace(url, string.Empty), " +", "-").ToLower();
         }
 
 
@@ -370,18 +376,20 @@ namespace _m
         //for admin / agent / affiliate
         public static void NotForUser()
         {
-            // A 404 is set for user and agent roles and for missing sessions, but the response is
-            // not ended, so the page still renders.
+            // A 404 is set for user and agent roles and for missing sessions, and the response is
+            // ended (Response.End throws ThreadAbortException), so the page does not render.
             if (HttpContext.Current.Session["atype"] != null)
             {
                 if ((HttpContext.Current.Session["atype"].ToString() == "user") || (HttpContext.Current.Session["atype"].ToString() == "agent"))
                 {
                     HttpContext.Current.Response.StatusCode = 404;
+                    HttpContext.Current.Response.End();
                 }
             }
             else
             {
                 HttpContext.Current.Response.StatusCode = 404;
+                HttpContext.Current.Response.End();
             }
         }
 
@@ -525,9 +533,9 @@ namespace _m
         //check mobile client
         public static bool IsMobileDevice()
         {
-            string _userAgent = HttpContext.Current.Request.UserAgent;
+            string _userAgent = HttpContext.Current.Request.UserAgent ?? "";
             // A substring match on the user agent, or the browser capabilities flag, marks the
-            // client as mobile. A null user agent throws.
+            // client as mobile. A missing user agent is taken as empty.
             if ((_userAgent.Contains("BlackBerry")) || (_userAgent.Contains("iPhone")) || (_userAgent.Contains("Android")) || (_userAgent.Contains("Nokia")) || (HttpContext.Current.Request.Browser.IsMobileDevice))
             {
                 return true;

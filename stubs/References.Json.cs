@@ -13,13 +13,15 @@ namespace References
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(xml);
-            foreach (XmlNode cdata in doc.SelectNodes("//text()").Cast<XmlNode>().ToList())
+            foreach (XmlElement element in doc.GetElementsByTagName("*"))
             {
-                if (cdata is XmlCDataSection)
+                foreach (XmlCDataSection cdata in element.ChildNodes.OfType<XmlCDataSection>().ToList())
                 {
-                    cdata.ParentNode.ReplaceChild(doc.CreateTextNode(cdata.Value), cdata);
+                    element.ReplaceChild(doc.CreateTextNode(cdata.Value), cdata);
                 }
             }
+            // a value split over several CDATA sections becomes one text
+            doc.Normalize();
             return JsonConvert.SerializeXmlNode(doc);
         }
     }

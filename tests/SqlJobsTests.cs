@@ -66,6 +66,13 @@ public class SqlJobsTests : IClassFixture<SqlServerFixture>
         Assert.Contains("old", XmlHelper.GetXmlFromCacheDb("cached", "k", ""));
         Assert.Contains("new", XmlHelper.GetXmlFromCacheDb("cached", "k", "y"));
 
+        data.ExecuteCommand("INSERT INTO c VALUES ('n', 'x' || char(10) || ']]>y')");
+        foreach (string xml in new[] { XmlHelper.GetXmlFromCacheDb("cached", "n", ""), XmlHelper.GetXmlFromCacheDb("cached", "n", "") })
+        {
+            Assert.Equal("x\n]]>y", XmlHelper.SingleNodesValue(xml, "/items/item/v"));
+        }
+        Assert.True(XmlHelper.IsValidXml(XmlHelper.GetXMLFromQuery("SELECT 1 AS [a b]")));
+
         XmlHelper.GetXmlFromCacheDb("cached", "e", "");
         Assert.Equal("<items></items>", File.ReadAllText(folder + "/cached/e.xml"));
         data.ExecuteCommand("INSERT INTO c VALUES ('e', 'now')");
@@ -96,7 +103,7 @@ public class SqlJobsTests : IClassFixture<SqlServerFixture>
         Trace.Listeners.Add(new TextWriterTraceListener(trace));
         Assert.Equal("System offline!", data.GetQuerFirstRCVal("SELECT 1", Offline));
         Assert.Equal("System offline!", XmlHelper.GetXMLFromQuery("SELECT 1", Offline));
-        Assert.Equal("", XmlHelper.GetXmlFromDb("", ""));
+        Assert.Equal("<error>invalid command</error>", XmlHelper.GetXmlFromDb("", ""));
         Trace.Flush();
         Assert.Contains("SQL server connection is Close.", trace.ToString());
         Assert.Contains("Error : Empty Command", trace.ToString());

@@ -32,11 +32,14 @@ public class WebJobsTests
     [Fact]
     public void RolesAndStatus()
     {
-        Func<string, string> gate = a => { if (a != "") HttpContext.Current.Session["atype"] = a; _WebPage.NotForUser(); return ""; };
-        Assert.Equal(404, Get(gate, "user").Status);
-        Assert.Equal(404, Get(gate, "agent").Status);
-        Assert.Equal(404, Get(gate, "").Status);
-        Assert.Equal(200, Get(gate, "admin").Status);
+        Func<string, string> gate = a => { if (a != "") HttpContext.Current.Session["atype"] = a; _WebPage.NotForUser(); return "rendered"; };
+        foreach (string role in new[] { "user", "agent", "" })
+        {
+            WebSite.Reply shut = Get(gate, role);
+            Assert.Equal(404, shut.Status);
+            Assert.Null(shut.Result);
+        }
+        Assert.Equal("rendered", Get(gate, "admin").Result);
         WebSite.Reply moved = Get(a => { _WebPage.MovedPermanently("/new"); return "not ended"; });
         Assert.Equal(301, moved.Status);
         Assert.Contains("Location: /new", moved.Headers);
@@ -91,6 +94,7 @@ public class WebJobsTests
         Assert.Equal("csspack/web-c_v=7 jspack/web-c_v=7 /csspack/aweb-c_v=7 /jspack/aweb-c_v=7 False", Get(names).Result);
         Assert.EndsWith("True", Get(names, "", "Mozilla/5.0 (iPhone; CPU iPhone OS 17_0 like Mac OS X) Mobile/15E148").Result);
         Assert.EndsWith("True", Get(names, "", "Mozilla/5.0 (Linux; Android 14; Pixel 8) Mobile Safari/537.36").Result);
+        Assert.EndsWith("False", Get(names, "", null).Result);
     }
 
     [Fact]
