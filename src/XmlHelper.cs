@@ -170,7 +170,7 @@ namespace _m
                     {
                         if (row[c] != null)
                         {
-                            strxml.Append("<" + XmlConvert.EncodeLocalName(c.ColumnName) + "><![CDATA[" + row[c].ToString().Replace("]]>", "]]]]><![CDATA[>") + "]]></" + XmlConvert.EncodeLocalName(c.ColumnName) + ">");
+                            strxml.Append("<" + XmlConvert.EncodeLocalName(c.ColumnName) + ">" + CDDATA(row[c].ToString()) + "</" + XmlConvert.EncodeLocalName(c.ColumnName) + ">");
                         }
                     }
                     strxml.Append("</item>");

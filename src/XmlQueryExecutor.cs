@@ -35,7 +35,7 @@ namespace _m
                         {
                             if (row[c] != null)
                             {
-                                strxml.Append("<" + XmlConvert.EncodeLocalName(c.ColumnName) + "><![CDATA[" + row[c].ToString().Replace("]]>", "]]]]><![CDATA[>") + "]]></" + XmlConvert.EncodeLocalName(c.ColumnName) + ">");
+                                strxml.Append("<" + XmlConvert.EncodeLocalName(c.ColumnName) + ">" + XmlHelper.CDDATA(row[c].ToString()) + "</" + XmlConvert.EncodeLocalName(c.ColumnName) + ">");
                             }
                         }
                         strxml.Append("</item>");
