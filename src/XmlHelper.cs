@@ -40,17 +40,17 @@ namespace _m
             {
                 doc.LoadXml(xmldata);
                 
-                XmlNode nodes = doc.SelectSingleNode(Xpath);
-                if (nodes != null)
+                XmlNode node = doc.SelectSingleNode(Xpath);
+                if (node != null)
                 {
-                    XmlNode c = nodes.ChildNodes[0];
+                    XmlNode c = node.ChildNodes[0];
                     if (c is XmlCDataSection)
                     {
-                        strVal = nodes.InnerText;
+                        strVal = node.InnerText;
                     }
                     else
                     {
-                        strVal = nodes.InnerXml;
+                        strVal = node.InnerXml;
                     }
                 }
                 else
@@ -69,17 +69,17 @@ namespace _m
             string strVal = "";
             try
             {
-                XmlNode nodes = xmlnodelist[0].SelectSingleNode(nodename);
-                if (nodes != null)
+                XmlNode node = xmlnodelist[0].SelectSingleNode(nodename);
+                if (node != null)
                 {
-                    XmlNode c = nodes.ChildNodes[0];
+                    XmlNode c = node.ChildNodes[0];
                     if (c is XmlCDataSection)
                     {
-                        strVal = nodes.InnerText;
+                        strVal = node.InnerText;
                     }
                     else
                     {
-                        strVal = nodes.InnerXml;
+                        strVal = node.InnerXml;
                     }
                 }
                 else
@@ -99,17 +99,16 @@ namespace _m
             string strVal = "";
             try
             {
-                XmlNode nodes = node1;
-                if (nodes != null)
+                if (node1 != null)
                 {
-                    XmlNode c = nodes.ChildNodes[0];
+                    XmlNode c = node1.ChildNodes[0];
                     if (c is XmlCDataSection)
                     {
-                        strVal = nodes.InnerText;
+                        strVal = node1.InnerText;
                     }
                     else
                     {
-                        strVal = nodes.InnerXml;
+                        strVal = node1.InnerXml;
                     }
                 }
                 else
@@ -421,8 +420,8 @@ namespace _m
                         {
                             response = streamReader.ReadToEnd();
                         }
-                        var people = new FileInfo(cachefilename);
-                        response = response.Replace("</items>", "<pageupdatedate>" + people.LastWriteTimeUtc.ToString("R") + "</pageupdatedate></items>");
+                        var cacheFile = new FileInfo(cachefilename);
+                        response = response.Replace("</items>", "<pageupdatedate>" + cacheFile.LastWriteTimeUtc.ToString("R") + "</pageupdatedate></items>");
 
                         _Track.LogS(response, log);
                         _Track.LogS("=====================================================", log);

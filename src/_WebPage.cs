@@ -28,7 +28,7 @@ namespace _m
             {
                 // The handler is set (not added) on every call, so the global callback list holds
                 // one handler. It affects all requests in the process.
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customXertificateValidation);
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customCertificateValidation);
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
                 webRequest.AllowWriteStreamBuffering = true;
                 webRequest.Timeout = 25000;
@@ -48,7 +48,7 @@ namespace _m
             return _Result;
         }
 
-        private static bool customXertificateValidation(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
+        private static bool customCertificateValidation(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
         {
             // Only a certificate with no policy errors at all is accepted.
             return error == SslPolicyErrors.None;
@@ -615,8 +615,8 @@ namespace _m
         {
             // Only the exact form "background:url(" with no space is matched. Each captured path
             // is lowercased and unquoted, then resolved against the application root.
-            MatchCollection cc = Regex.Matches(_strfiledata, @"background:url\((.*?)\)");
-            foreach (System.Text.RegularExpressions.Match match in cc)
+            MatchCollection matches = Regex.Matches(_strfiledata, @"background:url\((.*?)\)");
+            foreach (System.Text.RegularExpressions.Match match in matches)
             {
                 string p_img = match.Groups[1].Value.ToLower().Replace("\"", "").Replace("'", "");//extract the inner value
                 // This replaces every occurrence of the original inner text, so a url repeated in
