@@ -216,14 +216,13 @@ namespace _m
                 string strQuery = "";
                 string strcmd = command;
                 string param = parameter;
-                string rt = realtime;
                 if (constr == "")
                 {
                     constr = AppSettings._Config.Constr1;
                 }
                 _Track.LogS(string.Format("command : {0}", strcmd), log);
                 _Track.LogS(string.Format("param : {0}", param), log);
-                _Track.LogS(string.Format("realtime : {0}", rt), log);
+                _Track.LogS(string.Format("realtime : {0}", realtime), log);
                 #region process request
                 if (strcmd == "")
                 {
@@ -402,16 +401,16 @@ namespace _m
                         throw new InvalidOperationException("invalid command");
                     }
                     string response = "";
-                    if (rt == "y")
+                    if (realtime == "y")
                     {
-                        _Track.LogS(string.Format("REquest for fresh data: REALTIME={0}", rt), log);
+                        _Track.LogS(string.Format("REquest for fresh data: REALTIME={0}", realtime), log);
                         if (File.Exists(cachefilename))
                         {
                             File.Delete(cachefilename);
                             _Track.LogS("Existing File Deleted", log);
                         }
                     }
-                    if (File.Exists(cachefilename) && rt == "")
+                    if (File.Exists(cachefilename) && realtime == "")
                     {
                         _Track.LogS("Fetching data from cache", log);
                         _Track.LogS("=====================================================", log);
@@ -472,7 +471,7 @@ namespace _m
             {
                 _strxml = GetXmlFromCacheDb(command, parameter, "y", constr);
             }
-           return _strxml.ToString();
+           return _strxml;
         }
         public static string GetXmlFromDb(string command, string parameter, string constr = "")
         {

@@ -24,8 +24,7 @@ namespace _m
                     SqlCommand objCmd = new SqlCommand(strQuery, con);
                     objCmd.CommandTimeout = 9999999;
                     SqlDataAdapter objDA = new SqlDataAdapter(objCmd);
-                    DataTable dt = null;
-                    dt = new DataTable();
+                    DataTable dt = new DataTable();
                     objDA.Fill(dt);
                     strxml.Append("<items>");
                     foreach (DataRow row in dt.Rows)

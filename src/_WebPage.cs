@@ -494,21 +494,21 @@ namespace _m
                         System.Xml.XmlNode Node_title = xNode["title"].ChildNodes[0];
                         if (Node_title is System.Xml.XmlCDataSection)
                         {
-                            _title = ((System.Xml.XmlCDataSection)Node_title).Value;
+                            _title = Node_title.Value;
                         }
 
                         System.Xml.XmlNode Node_keywords = xNode["keywords"].ChildNodes[0];
 
                         if (Node_keywords is System.Xml.XmlCDataSection)
                         {
-                            _keywords = ((System.Xml.XmlCDataSection)Node_keywords).Value;
+                            _keywords = Node_keywords.Value;
                         }
 
                         System.Xml.XmlNode Node_description = xNode["description"].ChildNodes[0];
 
                         if (Node_description is System.Xml.XmlCDataSection)
                         {
-                            _description = ((System.Xml.XmlCDataSection)Node_description).Value;
+                            _description = Node_description.Value;
                         }
 
                         // The seo.xml text is used as a format string, so a "{0}" inside the
@@ -572,7 +572,7 @@ namespace _m
             // The 404 handler prefix and this site's scheme, host and port are removed, leaving a
             // relative path. The port is always included, so a url written without it is not
             // stripped.
-            return url.ToString().Replace("/404.aspx?404;", "").Replace(_domainurl, "");
+            return url.Replace("/404.aspx?404;", "").Replace(_domainurl, "");
         }
 
         public static bool IsNotAppFile(string[] Escapes, string url)
@@ -905,7 +905,7 @@ namespace _m
                 {
                     // Any parse error or missing element yields an empty string, the same result
                     // as empty input.
-                    _lastupdated = XDocument.Parse(xmldata).Element("items").Element("pageupdatedate").Value.ToString();
+                    _lastupdated = XDocument.Parse(xmldata).Element("items").Element("pageupdatedate").Value;
                 }
             }
             catch (Exception)
